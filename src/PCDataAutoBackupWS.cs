@@ -19,8 +19,8 @@ namespace DBAutoBackupWS
     public class PCDataAutoBackupWS : ServiceBase
     {
         /// <summary>
-        /// Database host handed to the data layer before the configuration is read. OnStart always
-        /// sets it to loopback.
+        /// Database host handed to the data layer before the configuration is read. OnStart sets it
+        /// through GetDBIP, from the DBIP setting, or loopback when that is blank.
         /// </summary>
         private string DBIP = string.Empty;
 
@@ -109,7 +109,7 @@ namespace DBAutoBackupWS
 
                 // The configuration read below connects to this host, so it must be set before
                 // ReadDBBackupConfig.
-                this.DBIP = "127.0.0.1";
+                GetDBIP();
                 //开始同步前先读取备份配置
                 ReadDBBackupConfig();
 
@@ -546,10 +546,11 @@ namespace DBAutoBackupWS
                     Log.GetIns().WriteReadmeLog(arrLog, Log.LogType.System);
 
                     // The target is the mapped letter plus the optional sub path. For example,
-                    // "U:" with "\\bak\\" gives "U:\\bak\\", and an empty sub path gives "U:\\".
+                    // "U:" with "/bak/" gives "U:/bak/", and an empty sub path gives "U:" and the
+                    // directory separator.
                     netBakcupPath = dbAutoBackupConfigModel.NetworkSubPath;
                     if (string.IsNullOrWhiteSpace(netBakcupPath))
-                        netBakcupPath = localNetName + "\\";
+                        netBakcupPath = localNetName + Path.DirectorySeparatorChar;
                     else
                         netBakcupPath = localNetName + netBakcupPath;
 
@@ -557,9 +558,9 @@ namespace DBAutoBackupWS
                     FilesOperation.CreateDirectory(netBakcupPath);
                     for (int j = 0; j < DBBakList.Count; j++)
                     {
-                        // The file name is the text after the last backslash of the local backup
-                        // path.
-                        netBakcupPath += DBBakList[j].ToString().Substring(DBBakList[j].ToString().LastIndexOf("\\") + 1);
+                        // The file name is the text after the last directory separator of the local
+                        // backup path.
+                        netBakcupPath += DBBakList[j].ToString().Substring(DBBakList[j].ToString().LastIndexOf(Path.DirectorySeparatorChar) + 1);
                         //将每个需要备份的数据库复制到网络磁盘上去（即使目标文件已存在）。
                         File.Copy(DBBakList[j].ToString(), netBakcupPath, true);
                     }
@@ -626,11 +627,11 @@ namespace DBAutoBackupWS
                 arrLog.Add("删除网盘超期备份文件准备开始...");
                 Log.GetIns().WriteReadmeLog(arrLog, Log.LogType.System);
 
-                // The share folder is taken as the text before the last backslash of the copy
-                // target.
+                // The share folder is taken as the text before the last directory separator of the
+                // copy target.
                 if (!string.IsNullOrWhiteSpace(netBakcupPath))
                 {
-                    string[] files1 = Directory.GetFiles(netBakcupPath.Substring(0, netBakcupPath.LastIndexOf("\\")));
+                    string[] files1 = Directory.GetFiles(netBakcupPath.Substring(0, netBakcupPath.LastIndexOf(Path.DirectorySeparatorChar)));
                     foreach (string file1 in files1)
                     {
                         f = new FileInfo(file1);
