@@ -24,9 +24,7 @@ namespace DBAutoBackupWS
         public ServiceTests()
         {
             localPath = Path.Combine(root, "local");
-            Sql("postgres", "drop database if exists \"RMSSYS\" with (force)");
-            Sql("postgres", "drop database if exists \"HL7SYS\" with (force)");
-            NpgsqlConnection.ClearAllPools();
+            Drop("RMSSYS", "HL7SYS");
         }
 
         public void Dispose()
@@ -40,6 +38,14 @@ namespace DBAutoBackupWS
             DB.DBIP = new AppConfig().GetAppConfigValue("DBIP");
             DB.DBName = db;
             DB.GetDataTable(sql, parameters);
+        }
+
+        /// <summary>Drops the databases and the pooled connections that the drop ended.</summary>
+        private static void Drop(params string[] dbs)
+        {
+            foreach (string db in dbs)
+                Sql("postgres", "drop database if exists \"" + db + "\" with (force)");
+            NpgsqlConnection.ClearAllPools();
         }
 
         private void Configure(string db, bool autoBackup, string time, string networkRoot = null)
@@ -158,8 +164,7 @@ namespace DBAutoBackupWS
             Assert.Contains("数据库备份计划已停止...", NewLog());
             Assert.False(Directory.Exists(localPath));
 
-            Sql("postgres", "drop database \"RMSSYS\" with (force)");
-            NpgsqlConnection.ClearAllPools();
+            Drop("RMSSYS");
             Configure("RMSSYS", true, "0230");
             service = Start();
             NewLog();
@@ -226,8 +231,7 @@ namespace DBAutoBackupWS
             Assert.Single(Directory.GetFiles(Path.Combine(share, "bak"), "RMSSYS_*.bak"));
             Assert.False(Directory.Exists("V:"));
 
-            Sql("postgres", "drop database \"RMSSYS\" with (force)");
-            NpgsqlConnection.ClearAllPools();
+            Drop("RMSSYS");
             Configure("RMSSYS", true, BackupAt.ToString("HH:mm:ss"), "\\\\127.0.0.1");
             service = Start();
             NewLog();
