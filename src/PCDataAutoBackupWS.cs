@@ -94,8 +94,8 @@ namespace DBAutoBackupWS
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnStart(string[] args)
         {
-            // A failure here is logged, not rethrown. The service still reports as started, but no
-            // timer is running.
+            // A failure here is logged and rethrown, so the service fails to start instead of
+            // running with no timer.
             try
             {
                 EventLog.WriteEntry("数据库自动备份服务开始启动");
@@ -133,6 +133,7 @@ namespace DBAutoBackupWS
                 arrLog.Add("备份服务启动异常：" + e.Message);
                 Log.GetIns().WriteReadmeLog(arrLog, Log.LogType.System);
                 Log.GetIns().WriteErrorLog(e, Log.LogType.SqlError);
+                throw;
             }
         }
 
@@ -535,7 +536,9 @@ namespace DBAutoBackupWS
         {
             try
             {
-                // Nothing is copied if the backup produced no files.
+                // Nothing is copied if the backup produced no files, and the share path stays empty
+                // so that DelFile prunes no share folder of an earlier run.
+                netBakcupPath = string.Empty;
                 if (DBBakList.Count > 0)
                 {
                     arrLog.Clear();
@@ -545,14 +548,16 @@ namespace DBAutoBackupWS
                     arrLog.Add("开始上传备份文件...");
                     Log.GetIns().WriteReadmeLog(arrLog, Log.LogType.System);
 
-                    // The target is the mapped letter plus the optional sub path. For example,
-                    // "U:" with "/bak/" gives "U:/bak/", and an empty sub path gives "U:" and the
-                    // directory separator.
+                    // The target is the mapped letter plus the optional sub path, ending with a
+                    // directory separator. For example, "U:" with "/bak" gives "U:/bak/", and an
+                    // empty sub path gives "U:" and the directory separator.
                     netBakcupPath = dbAutoBackupConfigModel.NetworkSubPath;
                     if (string.IsNullOrWhiteSpace(netBakcupPath))
                         netBakcupPath = localNetName + Path.DirectorySeparatorChar;
                     else
                         netBakcupPath = localNetName + netBakcupPath;
+                    if (netBakcupPath[netBakcupPath.Length - 1] != Path.DirectorySeparatorChar)
+                        netBakcupPath += Path.DirectorySeparatorChar;
 
                     // The target folder must exist before File.Copy.
                     FilesOperation.CreateDirectory(netBakcupPath);
@@ -560,9 +565,9 @@ namespace DBAutoBackupWS
                     {
                         // The file name is the text after the last directory separator of the local
                         // backup path.
-                        netBakcupPath += DBBakList[j].ToString().Substring(DBBakList[j].ToString().LastIndexOf(Path.DirectorySeparatorChar) + 1);
+                        string netBakcupFile = netBakcupPath + DBBakList[j].ToString().Substring(DBBakList[j].ToString().LastIndexOf(Path.DirectorySeparatorChar) + 1);
                         //将每个需要备份的数据库复制到网络磁盘上去（即使目标文件已存在）。
-                        File.Copy(DBBakList[j].ToString(), netBakcupPath, true);
+                        File.Copy(DBBakList[j].ToString(), netBakcupFile, true);
                     }
 
                     arrLog.Clear();
@@ -627,8 +632,8 @@ namespace DBAutoBackupWS
                 arrLog.Add("删除网盘超期备份文件准备开始...");
                 Log.GetIns().WriteReadmeLog(arrLog, Log.LogType.System);
 
-                // The share folder is taken as the text before the last directory separator of the
-                // copy target.
+                // The share folder is the copy target folder without its trailing directory
+                // separator.
                 if (!string.IsNullOrWhiteSpace(netBakcupPath))
                 {
                     string[] files1 = Directory.GetFiles(netBakcupPath.Substring(0, netBakcupPath.LastIndexOf(Path.DirectorySeparatorChar)));
@@ -746,6 +751,7 @@ namespace DBAutoBackupWS
                     //超时时间
                     int time = 500;
                     PingReply reply = ping.Send(PCIP, time, buffer, option);
+                    ping.Dispose();
                     if (reply.Status == IPStatus.Success)
                     {
                         return true;

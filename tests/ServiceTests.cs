@@ -109,6 +109,11 @@ namespace DBAutoBackupWS
             Assert.Contains("服务环境初始化成功", log);
             Invoke(service, "OnStop", new object[0]);
             Assert.Contains("数据库自动备份服务准备开始停止", NewLog());
+
+            // A server that refuses the connection fails the start instead of leaving it with no timer.
+            DB.DBName = "NOSUCHDB";
+            Assert.Throws<TargetInvocationException>(() => Invoke(new PCDataAutoBackupWS(), "OnStart", new object[] { new string[0] }));
+            Assert.Contains("备份服务启动异常", NewLog());
         }
 
         [Theory]
