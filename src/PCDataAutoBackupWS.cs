@@ -556,11 +556,10 @@ namespace DBAutoBackupWS
                         netBakcupPath = localNetName + Path.DirectorySeparatorChar;
                     else
                         netBakcupPath = localNetName + netBakcupPath;
-                    if (netBakcupPath[netBakcupPath.Length - 1] != Path.DirectorySeparatorChar)
-                        netBakcupPath += Path.DirectorySeparatorChar;
 
-                    // The target folder must exist before File.Copy.
-                    FilesOperation.CreateDirectory(netBakcupPath);
+                    // The target folder must exist before File.Copy. GetFilePath creates it and
+                    // ends the path with a directory separator.
+                    netBakcupPath = GetFilePath(netBakcupPath);
                     for (int j = 0; j < DBBakList.Count; j++)
                     {
                         // The file name is the text after the last directory separator of the local
