@@ -58,7 +58,7 @@ namespace DBAutoBackupWS
         /// <summary>
         /// 网络磁盘备份路径
         /// </summary>
-        private string netBakcupPath = string.Empty;
+        private string netBackupPath = string.Empty;
 
         /// <summary>
         /// 网盘映射盘符
@@ -538,7 +538,7 @@ namespace DBAutoBackupWS
             {
                 // Nothing is copied if the backup produced no files, and the share path stays empty
                 // so that DelFile prunes no share folder of an earlier run.
-                netBakcupPath = string.Empty;
+                netBackupPath = string.Empty;
                 if (DBBakList.Count > 0)
                 {
                     arrLog.Clear();
@@ -551,22 +551,22 @@ namespace DBAutoBackupWS
                     // The target is the mapped letter plus the optional sub path, ending with a
                     // directory separator. For example, "U:" with "/bak" gives "U:/bak/", and an
                     // empty sub path gives "U:" and the directory separator.
-                    netBakcupPath = dbAutoBackupConfigModel.NetworkSubPath;
-                    if (string.IsNullOrWhiteSpace(netBakcupPath))
-                        netBakcupPath = localNetName + Path.DirectorySeparatorChar;
+                    netBackupPath = dbAutoBackupConfigModel.NetworkSubPath;
+                    if (string.IsNullOrWhiteSpace(netBackupPath))
+                        netBackupPath = localNetName + Path.DirectorySeparatorChar;
                     else
-                        netBakcupPath = localNetName + netBakcupPath;
+                        netBackupPath = localNetName + netBackupPath;
 
                     // The target folder must exist before File.Copy. GetFilePath creates it and
                     // ends the path with a directory separator.
-                    netBakcupPath = GetFilePath(netBakcupPath);
+                    netBackupPath = GetFilePath(netBackupPath);
                     for (int j = 0; j < DBBakList.Count; j++)
                     {
                         // The file name is the text after the last directory separator of the local
                         // backup path.
-                        string netBakcupFile = netBakcupPath + DBBakList[j].ToString().Substring(DBBakList[j].ToString().LastIndexOf(Path.DirectorySeparatorChar) + 1);
+                        string netBackupFile = netBackupPath + DBBakList[j].ToString().Substring(DBBakList[j].ToString().LastIndexOf(Path.DirectorySeparatorChar) + 1);
                         //将每个需要备份的数据库复制到网络磁盘上去（即使目标文件已存在）。
-                        File.Copy(DBBakList[j].ToString(), netBakcupFile, true);
+                        File.Copy(DBBakList[j].ToString(), netBackupFile, true);
                     }
 
                     arrLog.Clear();
@@ -633,9 +633,9 @@ namespace DBAutoBackupWS
 
                 // The share folder is the copy target folder without its trailing directory
                 // separator.
-                if (!string.IsNullOrWhiteSpace(netBakcupPath))
+                if (!string.IsNullOrWhiteSpace(netBackupPath))
                 {
-                    string[] files1 = Directory.GetFiles(netBakcupPath.Substring(0, netBakcupPath.LastIndexOf(Path.DirectorySeparatorChar)));
+                    string[] files1 = Directory.GetFiles(netBackupPath.Substring(0, netBackupPath.LastIndexOf(Path.DirectorySeparatorChar)));
                     foreach (string file1 in files1)
                     {
                         f = new FileInfo(file1);
