@@ -497,7 +497,7 @@ namespace DBAutoBackupWS
 
                 // GetFilePath creates the folder if needed and makes sure the path ends with a
                 // separator.
-                localBackupPath = @dbAutoBackupConfigModel.BackupPath;
+                localBackupPath = dbAutoBackupConfigModel.BackupPath;
                 localBackupPath = GetFilePath(localBackupPath);
                 // The backup time is passed to the backup routine.
                 DateTime backupTime = DateTime.Now;
